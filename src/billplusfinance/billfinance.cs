@@ -1,0 +1,6 @@
+namespace billplusfinance
+{
+    public partial class billfinance:BLL.BllDisposable
+    {
+    }
+}

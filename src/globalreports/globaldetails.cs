@@ -1,0 +1,16 @@
+using BLL;
+using DAL;
+using static DAL.DAL;
+
+namespace globalreports {
+    public partial class globaldetails : BllDisposable
+    {
+        /// <summary>
+        /// Parameterless; the base BllDisposable constructor runs implicitly before this empty
+        /// body.
+        /// </summary>
+        public globaldetails()
+        {
+        }
+    }
+}
