@@ -22,7 +22,7 @@ namespace billplusfinance
         /// output. A null or empty sentence throws on Substring and ends in the catch, which
         /// returns null.
         /// </summary>
-        private string sentencecase(string sentence, int firm_number, ldclasslibrary cl)
+        private string kaldecryptvalues(string sentence, int firm_number, ldclasslibrary cl)
         {
             try
             {

@@ -1,6 +1,5 @@
 using System.Data;   //add library to allow dataset, datatable
 using System.Data.SqlClient; // add library to allow sql functions
-using Initconnect;
 using Oracle.ManagedDataAccess;
 
 

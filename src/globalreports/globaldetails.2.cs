@@ -4,7 +4,7 @@ using System.Data;
 
 namespace globalreports
 {
-    public class globaldetails : BLL.BllDisposable
+    public partial class globaldetails : BLL.BllDisposable
     {
         public DataTable getClientlisttable(int tnAngleselection, int tnDatasessionid, string tcDbfalias, string tcOrdercriteria, string tcMainstring, string tcSubstring, string tcBackend, Ldcommon.ldclasslibrary loLdcommon, string tcFirmFilter)
         {

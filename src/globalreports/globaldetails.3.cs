@@ -11,7 +11,7 @@ namespace globalreports
 		/// Decodes encodedText by its first character, which sets the table offset. Returns null on
 		/// any failure, including empty input, after logging and closing an open gcConn.
 		/// </summary>
-		private string DecodeCode(string encodedText, int mode, Velmera.branomex library)
+		private string DecodeCode(string encodedText, int mode, Ldcommon.ldclasslibrary library)
 		{
 			try
 			{
@@ -115,7 +115,7 @@ namespace globalreports
 		/// Same decoding as DecodeCode with its own tables. It returns the result in proper case
 		/// instead of swapping codes.
 		/// </summary>
-		private string DecodeName(string encodedText, int mode, Velmera.branomex library)
+		private string DecodeName(string encodedText, int mode, Ldcommon.ldclasslibrary library)
 		{
 			try
 			{

@@ -1,6 +1,4 @@
 using BLL;
-using DAL;
-using static DAL.DAL;
 
 namespace globalreports {
     public partial class globaldetails : BllDisposable

@@ -10,7 +10,7 @@ using System.Data.Common;
 
 namespace portfolioposition
 {
-    public class portpos : BLL.BllDisposable
+    public partial class portpos : BLL.BllDisposable
     {
         public DataTable Futuresnotionalplincl(int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, int tnStartsettlement, int tnEndSettlement, DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, int tnAngleselection, int tnDatasessionid, string tcBackend, string tcMainstring, string tcSubstring, int tnIgnoreexchange, string tchavingfilter, string tcTransactiontype, Boolean tlIgnorebroughtforward, string tcClientfilter, int tnIgnoreExtra, int tnMarkethistory, DateTime tdMarketdate, string tcFirmfilter, Ldcommon.ldclasslibrary loLdcommon, string tcProductfilter, string tcScripfilter, LdAddon.ldclasslibrary loLdAddon, int tnExcludeOptionsbf)
         {
