@@ -915,7 +915,7 @@ namespace billplusfinance
                 if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, @":line \d+$"))
                 {
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Index > 0)
-                        lnStkline = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line", 0) + 6));
+                        lnStkline = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \d+$").Value.Substring(6));
                 }
                 loLdcommon.gcErrormessage = "ERR-2000 : " + ex.Message + System.Environment.NewLine;
                 loLdcommon.gcErrormessage += "FUNCTION : " + System.Reflection.MethodBase.GetCurrentMethod().Name + " : Error Line No.: " + lnStkline.ToString();

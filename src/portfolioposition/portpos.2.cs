@@ -272,7 +272,7 @@ namespace portfolioposition
                 {
                     if (Regex.Match(ex.StackTrace,@"line \d+").Index > 0)
                     {
-                        lnInput = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf("line", 0) + 6));
+                        lnInput = Convert.ToInt32(Regex.Match(ex.StackTrace,@"line \d+").Value.Substring(5));
                     }
                 }
                 loLdcommon.gcErrormessage = "Error: " + ex.Message + Environment.NewLine + "Error encountered in " + MethodBase.GetCurrentMethod().Name + " on line : " + lnInput;
