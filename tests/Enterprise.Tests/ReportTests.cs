@@ -106,6 +106,23 @@ namespace Enterprise.Tests
         }
 
         [Fact]
+        public void Each_report_returns_null_and_logs_when_its_query_fails()
+        {
+            string lcLogfile = Path.Combine(AppContext.BaseDirectory, "ErrorLog.txt");
+            Func<Ldcommon.ldclasslibrary, DataTable>[] laReports = { Clientlist, Notional, Billfinance };
+            string[] laMethods = { "getClientlisttable", "Futuresnotionalplincl", "getBillplusfinance" };
+            for (int lnIndex = 0; lnIndex < laReports.Length; lnIndex++)
+            {
+                int lnLoglength = File.Exists(lcLogfile) ? File.ReadAllText(lcLogfile).Length : 0;
+                Ldcommon.ldclasslibrary loLdcommon = Newsession("<reports><Other><x>1</x></Other></reports>", true);
+                Assert.Null(laReports[lnIndex](loLdcommon));
+                Assert.Contains("ORA-00942", loLdcommon.gcErrormessage);
+                Assert.Contains(laMethods[lnIndex], loLdcommon.gcErrormessage);
+                Assert.Contains(loLdcommon.gcErrormessage, File.ReadAllText(lcLogfile).Substring(lnLoglength));
+            }
+        }
+
+        [Fact]
         public void Notional_keeps_the_connection_open_for_the_gst_bill()
         {
             Ldcommon.ldclasslibrary loLdcommon = Newsession(gcData, true);
