@@ -69,8 +69,8 @@ namespace portfolioposition
                             lcBranchcode = " and ( "; lcBranchcode1 = " and ( ";
                             for (lnLoop = 0; lnLoop <= loLdcommon.gaSubbranchho.Length - 1; lnLoop++)
                             {
-                                lcBranchcode = lcBranchcode + " C.BRANCH_CD ='" + loLdcommon.gaSubbranchho[lnLoop] + "'";
-                                lcBranchcode1 = lcBranchcode1 + " D.BRANCH_CD ='" + loLdcommon.gaSubbranchho[lnLoop] + "'";
+                                lcBranchcode = lcBranchcode + " A.BRANCH_CD ='" + loLdcommon.gaSubbranchho[lnLoop] + "'";
+                                lcBranchcode1 = lcBranchcode1 + " B.BRANCH_CD ='" + loLdcommon.gaSubbranchho[lnLoop] + "'";
                                 if ((lnLoop + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                 {
                                     if (loLdcommon.gaSubbranchho[lnLoop + 1].Trim() != string.Empty)
@@ -85,14 +85,19 @@ namespace portfolioposition
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcBranchcode = lcBranchcode + " ) ";
+                                    lcBranchcode1 = lcBranchcode1 + " ) ";
+                                }
 
                             }
                         }
                         else
                         {
-                            lcBranchcode = " and A.BRANCH_CD IN (Select BRANCH_CD FROM " + loLdcommon.gcCommonDatabase + ".USER_RIGHTS WHERE FIRM_ID = '" + loLdcommon.gcFirmnumber + "' AND USER_ID ='" + loLdcommon.gcUserid + "')";
+                            lcBranchcode = " and ( A.BRANCH_CD IN (Select BRANCH_CD FROM " + loLdcommon.gcCommonDatabase + ".USER_RIGHTS WHERE FIRM_ID = '" + loLdcommon.gcFirmnumber + "' AND USER_ID ='" + loLdcommon.gcUserid + "')";
                             lcBranchcode = lcBranchcode + " ) ";
-                            lcBranchcode1 = " and C.BRANCH_CD IN (Select BRANCH_CD FROM " + loLdcommon.gcCommonDatabase + ".USER_RIGHTS WHERE FIRM_ID = '" + loLdcommon.gcFirmnumber + "' AND USER_ID ='" + loLdcommon.gcUserid + "')";
+                            lcBranchcode1 = " and ( B.BRANCH_CD IN (Select BRANCH_CD FROM " + loLdcommon.gcCommonDatabase + ".USER_RIGHTS WHERE FIRM_ID = '" + loLdcommon.gcFirmnumber + "' AND USER_ID ='" + loLdcommon.gcUserid + "')";
                             lcBranchcode1 = lcBranchcode1 + " ) ";
 
                         }
@@ -149,6 +154,10 @@ namespace portfolioposition
                                         break;
                                     }
                                 }
+                                else
+                                {
+                                    lcFolderfilter = lcFolderfilter + " ) ";
+                                }
                             }
                         }
 
@@ -156,7 +165,7 @@ namespace portfolioposition
                     else
                     {
                         lcBranchcode = " and A.BRANCH_CD = '" + loLdcommon.gcBranchcode + "'";
-                        lcBranchcode1 = " and C.BRANCH_CD = '" + loLdcommon.gcBranchcode + "'";
+                        lcBranchcode1 = " and B.BRANCH_CD = '" + loLdcommon.gcBranchcode + "'";
                     }
                 }
                 loDatatable = new DataTable();
@@ -182,8 +191,8 @@ namespace portfolioposition
                     {
                         if (tnStartsettlement == tnEndSettlement)
                         {
-                            lcSettlementstring = " and " + lcTablealias + "SETT_NO >= " + tnStartsettlement.ToString();
-                            lcSettlementstring1 = " and " + lcTablealias1 + "SETT_NO >= " + tnStartsettlement.ToString();
+                            lcSettlementstring = " and " + lcTablealias + "SETT_NO = " + tnStartsettlement.ToString();
+                            lcSettlementstring1 = " and " + lcTablealias1 + "SETT_NO = " + tnStartsettlement.ToString();
 
                         }
                         else
@@ -218,9 +227,10 @@ namespace portfolioposition
                 lcSqlStatement += " LEFT OUTER JOIN EVRANOR_BACKOFFICE.CLIENT_MASTER B1 ON (A.CL_CODE = B1.CL_CODE)" + Environment.NewLine;
                 lcSqlStatement += " WHERE A.EXCHANGE IN ('NFO','BFO') AND INSTRUMENT LIKE 'FUT%'" + Environment.NewLine;
                 lcSqlStatement = lcSqlStatement + lcEndsettlementfilter + lcIgnorebroughtfilter + lcHavingfilter;
-                lcSqlStatement = lcSqlStatement + lcBranchcode2 + lcBranchcode4 + lcSettlementstring + lcFirmfilter + lcBranchcode;
+                lcSqlStatement = lcSqlStatement + lcBranchcode2 + lcBranchcode4 + lcSettlementstring + lcFirmfilter + lcBranchcode + lcFolderfilter;
                 lcSqlStatement = lcSqlStatement + tcMainstring + tcSubstring + lcDatefilter + lcFoldercode;
-                lcSqlStatement += "  AND A.CL_CODE = '" + loLdcommon.gcFirmnumber + "'" + Environment.NewLine;
+                if (tnIgnorefirmnumber == 0)
+                    lcSqlStatement += "  AND A.CL_CODE = '" + loLdcommon.gcFirmnumber + "'" + Environment.NewLine;
                 if (tnExcludeOptionsbf == 1)
                 {
                     lcSqlStatement += " AND A.INSTRUMENT NOT LIKE 'OPT%'" + Environment.NewLine;
@@ -234,7 +244,7 @@ namespace portfolioposition
                 lcSqlStatement += " SELECT PARTY_CODE,BRANCH_CD,SCRIP_CD,SERIES,SCRIP_CD || CASE  WHEN SERIES = 'FUTSTK' THEN SERIES ELSE 'EQT' END AS SYMBOL," + Environment.NewLine;
                 lcSqlStatement += " BALANCE,L_DATE,SETT_NO,SETT_TYPE,DUE_DATE,LASTTRDRATE,VAMCOST,VARMARGIN,COALMARGIN,COALMARGINAMT,COALMARGINRATE,LASTEP,CLOSEADJMARGIN," + Environment.NewLine;
                 lcSqlStatement += " S_BEXCOST,S_BEXBALANCE,PURIFIED_QTY,S_BACOST,OLD_BEXBALANCE,NEW_BEXBALANCE,STMARGIN,GROSS_UTILISED,CALLPUTCALC,INTRINSICVALUE,S_ADMINCD,S_PARTYCD" + Environment.NewLine;
-                lcSqlStatement += " FROMM((A.BRANCH_CD,A.PARTY_CODE,A.SETT_TYPE,A.SETT_NO,B.SCRIP_CD,'1900-01-01' AS L_DATE,A.SERIES,0 AS L_SETT_NO,CASE WHEN A.QTY_NET > 0 THEN A.QTY_NET ELSE 0 END," + Environment.NewLine;
+                lcSqlStatement += " FROM (SELECT A.BRANCH_CD,A.PARTY_CODE,A.SETT_TYPE,A.SETT_NO,B.SCRIP_CD,'1900-01-01' AS L_DATE,A.SERIES,0 AS L_SETT_NO,CASE WHEN A.QTY_NET > 0 THEN A.QTY_NET ELSE 0 END," + Environment.NewLine;
                 lcSqlStatement += " CASE WHEN A.QTY_NET < 0 THEN ABS(A.QTY_NET) ELSE 0 END,A.BALANCE,0 AS BUYVALUE,0 AS SELLVALUE,A.SHORTQTY," + Environment.NewLine;
                 lcSqlStatement += " 0 AS CARRYCOST,0 AS STTBUY,0 AS STTSELL,0 AS PREVIOUSCLOSINGRATE,'' AS TRDTYPE,'D' AS NEWFLAG,0 AS LASTTRDRATE,0 AS DSSHORTAGE,0 AS DSASADMIN,0 AS DSALLOTMENT,0 AS DINDEBIT," + Environment.NewLine;
                 lcSqlStatement += " 0 AS SP_AMT,A.SHORTQTY,0 AS VAMCOST,'R' AS REMARKS,0 AS VAMCOSTRATE,0 AS TURNOVERAMT,0 AS BEXAMT,0 AS NOTIONALAMT,A.DUE_DATE,0 AS NEW_BEXAMT,0 AS EXCH_BEXCOST," + Environment.NewLine;
