@@ -89,6 +89,15 @@ namespace billplusfinance
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchalcwhere = lcBranchalcwhere + ")";
+                                        lcSubkalcwhere = lcSubkalcwhere + ")";
+                                        lcFamilykalcwhere = lcFamilykalcwhere + ")";
+                                        lcSubfamilykalcwhere = lcSubfamilykalcwhere + ")";
+                                        lcTeamdealerkalcwhere = lcTeamdealerkalcwhere + ")";
+                                        lcDealerkalcwhere = lcDealerkalcwhere + ")";
+                                    }
                                 }
                             }
                             else
@@ -145,6 +154,10 @@ namespace billplusfinance
                                             lcIntroducerkalcwhere = lcIntroducerkalcwhere + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcIntroducerkalcwhere = lcIntroducerkalcwhere + ")";
                                     }
                                 }
                             }
@@ -203,7 +216,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "resellyrate, sellyrate, resellysharebookingprice, sellyresellysharebookingprice, subbrkarea, refadd1, refadd2, refadd3, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "subbrokername, firmaddress4, firmaddress1, firmaddress2, firmaddress3, firmcitystatecountry, firmpinmobrmailfaxetc, firmename, firmrefno, drcrflag, user_id, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "user_name, branchcode, trade_date, branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, pan_gir_no, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, branchbsecmreg, branchweb, ";
@@ -221,7 +234,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firmitem_openposition_saudavgrate.user_name,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchcode, firmitem_openposition_saudavgrate.trade_date,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "scripname_hex, firmpan, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
@@ -233,13 +246,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "statcode, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
 
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate (cln_branchbrkg, cln_subbrkg, cln_famiglybrkg, cln_subfamilybrkg, cln_dealer, cln_team_dealer, cln_ref,";
-
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "refshortname, ";
-
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "statemen_name, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "statcode, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "gstno) AS ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate firmitem_openposition_saudavgrate ";
 
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where firm_number = '" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = '" + loLdcommon.gcFinancialyear + "' ";
@@ -255,7 +262,7 @@ namespace billplusfinance
                             lcSqlstring = lcSqlstring + Environment.NewLine + "and '" + tcEndclientname + "' ";
                         }
                     }
-                    lcSqlstring = lcSqlstring + lcclientcodefilter + lcSubkalcwhere;
+                    lcSqlstring = lcSqlstring + lcclientcodefilter + lcSubkalcwhere + lcIntroducerkalcwhere;
 
                     lcSqlstring = lcSqlstring + Environment.NewLine + "UNION ALL ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "SELECT firm_Sauda.scripname_hex AS Clientcode, firm_sauda.scripname_rs AS Clientname, firm_sauda.sharename AS shortname,";
@@ -269,12 +276,12 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_partysubsebranchname subbrkarea,cln_join_add1 refadd1,cln_join_add2 refadd2,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_join_add3 refadd3,cln_partycode subbrokername,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "CLN_ADD1 firmaddress4,CLN_ADD2 firmaddress1,CLN_ADD3 firmaddress2,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "CLN_ADD4 firmaddress3,CLN_CITY firmcitystatecountry,CLN_PIN+'/ '+CLN_PHONE1+'/ '+CLN_FAX firmpinmobrmailfaxetc,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "CLN_ADD4 firmaddress3,CLN_CITY firmcitystatecountry,CLN_PIN||'/ '||CLN_PHONE1||'/ '||CLN_FAX firmpinmobrmailfaxetc,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "CLN_NAME AS firmename,cln_father_name AS firmrefno,'' as drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_id, '' as user_name, '' as branchcode, '' as trade_date,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "Firm_FDS_name AS branchname,Firm_FDS_office_add1 AS branchadd1,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "Firm_FDS_office_add2 AS branchadd2, Firm_FDS_office_add3 AS branchadd3,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd1, clientadd2, clientadd3, clientadd4, clientpin, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd1, clientadd2, clientadd3, clientadd4, clientpin, 0 as ACTIVEORSQUAREOFFFLAG, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdsadd1,firm_fdsadd2,firm_fdsadd3,firm_fdsadd4,firm_fdscity,firm_fdsstate,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdscountry,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "CLN_name AS cperson,firm_fds_office_pin AS branchpin,";
@@ -319,9 +326,9 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
 
                     lcSqlstring = lcSqlstring + Environment.NewLine + "FROM (SELECT b.Scripname_Hex,b.SCRIPNAME_RS,b.cl_rate1,b.SHARENAME,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "b.firm_holding_purchase_qty_rs - b.firm_holding_purchase_qty_rs as holdingquantity,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "b.firm_holding_purchase_qty_rs - b.firm_holding_purchase_qty_rs * (b.cl_rate1) as resellybrokerage,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "b.firm_holding_purchase_qty_rs - b.firm_holding_purchase_qty_rs * (b.cl_rate1) as sellybrokerage,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "b.firm_holding_purchase_qty_rs - b.firm_holding_sales_qty_rs as holdingquantity,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "(b.firm_holding_purchase_qty_rs - b.firm_holding_sales_qty_rs) * (b.cl_rate1) as resellybrokerage,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "(b.firm_holding_purchase_qty_rs - b.firm_holding_sales_qty_rs) * (b.cl_rate1) as sellybrokerage,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "startfodate, endfodate, 0 resellyqty, 0 sellyqty, 0 resellyholdingqty,cln.cln_client_code  FROM";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "(SELECT firm_holding_partyname_rs,firm_holding_partyname,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_purchase_Qty_rs-firm_holding_sales_Qty_rs AS purQty,";
@@ -333,7 +340,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "AND firm_holding_holding_flag = 4 ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "AND trade_settlement_date >= '" + tdCashpayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "AND trade_settlement_date <= '" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "' ";
-                    lcSqlstring = lcSqlstring + lcswhere + lcSubfamilykalcwhere;
+                    lcSqlstring = lcSqlstring + lcswhere + lcSubfamilykalcwhere + lcIntroducerkalcwhere;
                     if (!string.IsNullOrEmpty(tcStartclientname) && !string.IsNullOrEmpty(tcEndclientname))
                     {
                         lcSqlstring = lcSqlstring + Environment.NewLine + "AND firm_holding_partyname_rs between '" + tcStartclientname + "' ";
@@ -341,7 +348,7 @@ namespace billplusfinance
                     }
                     lcSqlstring = lcSqlstring + Environment.NewLine + "GROUP BY firm_holding_bill_partycode,firm_holding_partyname ,firm_holding_partyname_rs,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_scripcd_rs ,Firm_Holding_Scripname ,firm_holding_scripcd, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_purchase_Qty_rs) AS b, clntmaster AS cln ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_purchase_Qty_rs) b, clntmaster cln ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "WHERE cln.cln_inactive_from = '01-Jan-1900' and cln.cln_short_name = b.clientcode and cln_tds_exempt_id<> 4 ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + lcExchangecodefilter.Replace("exchange_segment", "cln.exchange_segment");
 
@@ -361,7 +368,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as branchcode, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "pan_gir_no, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
@@ -376,7 +383,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where firm_number = '" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = '" + loLdcommon.gcFinancialyear + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and lock_number='" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lcFwhere + lcFamilykalcwhere;
+                    lcSqlstring = lcSqlstring + lcFwhere + lcFamilykalcwhere + lcIntroducerkalcwhere;
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and startfodate >= '" + tdFoPayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and endfodate <= '" + tdFopayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + lcExchangecodefilter.Replace("exchange_segment", "openposition_saudavgrate.exchange_segment");
@@ -404,7 +411,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as branchcode, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, pan_gir_no, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchbsecmreg, branchweb, branchtanno,";
@@ -414,7 +421,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate b, clntmaster a ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where b.firm_number = '" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lxlientcodefilter + lxlientcodefilter;
+                    lcSqlstring = lcSqlstring + lxlientcodefilter + lcDealerkalcwhere + lcIntroducerkalcwhere.Replace("cln.", "a.");
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and startfodate >= '" + tdFoPayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and endfodate <= '" + tdFopayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and a.cln_client_code = b.cln_client_code ";
@@ -440,7 +447,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "0 as resellyrate, 0 as sellyrate, 0 as resellysharebookingprice, 0 as sellyresellysharebookingprice, cln.cln_partysubsebranchname as subbrkarea,cln.cln_join_add1 as refadd1,cln.cln_join_add2 as refadd2,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_join_add3 as refadd3,cln.cln_partycode as subbrokername,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as firmaddress4,cln.cln_add2 as firmaddress1,cln.cln_add3 as firmaddress2,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin+'/ '+cln.cln_phone1+'/ '+cln.cln_fax as firmpinmobrmailfaxetc,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin||'/ '||cln.cln_phone1||'/ '||cln.cln_fax as firmpinmobrmailfaxetc,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as firmename,cln_father_name as firmrefno,'' as drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_id, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_name, ";
@@ -448,7 +455,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_name as branchname,firm_fds_office_add1 as branchadd1,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_office_add2 as branchadd2, firm_fds_office_add3 as branchadd3,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, 0 as ACTIVEORSQUAREOFFFLAG, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdsadd1,firm_fdsadd2,firm_fdsadd3,firm_fdsadd4,firm_fdscity,firm_fdsstate,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdscountry,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as cperson,firm_fds_office_pin as branchpin,";
@@ -469,9 +476,9 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = " + loLdcommon.gnFinancialyear.ToString() + " ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_date < '" + tdCashpayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and ledg_exch_cd in ('INDEX','NEWFO')";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "group by firm_ledg_partycode,firm_ledg_partyname) as firmcash,clntmaster as cln ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "group by firm_ledg_partycode,firm_ledg_partyname) firmcash,clntmaster cln ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where cln.cln_inactive_from = '01-jan-1900' and cln.cln_short_name = firmcash.firm_ledg_partycode and cln_tds_exempt_id<> 4 ";
-                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere;
+                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere + lcIntroducerkalcwhere;
                     if (!string.IsNullOrEmpty(tcStartclientname))
                     {
                         if (!string.IsNullOrEmpty(tcEndclientname))
@@ -493,7 +500,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "0 as resellyrate, 0 as sellyrate, 0 as resellysharebookingprice, 0 as sellyresellysharebookingprice, cln.cln_partysubsebranchname as subbrkarea,cln.cln_join_add1 as refadd1,cln.cln_join_add2 as refadd2,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_join_add3 as refadd3,cln.cln_partycode as subbrokername,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as firmaddress4,cln.cln_add2 as firmaddress1,cln.cln_add3 as firmaddress2,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin+'/ '+cln.cln_phone1+'/ '+cln.cln_fax as firmpinmobrmailfaxetc,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin||'/ '||cln.cln_phone1||'/ '||cln.cln_fax as firmpinmobrmailfaxetc,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as firmename,cln_father_name as firmrefno,'' as drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_id, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_name, ";
@@ -501,7 +508,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_name as branchname,firm_fds_office_add1 as branchadd1,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_office_add2 as branchadd2, firm_fds_office_add3 as branchadd3,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, 0 as ACTIVEORSQUAREOFFFLAG, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdsadd1,firm_fdsadd2,firm_fdsadd3,firm_fdsadd4,firm_fdscity,firm_fdsstate,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdscountry,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as cperson,firm_fds_office_pin as branchpin,";
@@ -518,7 +525,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.ledger ledg, clntmaster cln ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where firm_number='" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = " + loLdcommon.gnFinancialyear.ToString() + " ";
-                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere;
+                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere + lcIntroducerkalcwhere;
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_date >= '" + tdCashpayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_date <= '" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and ledg_exch_cd in ('INDEX','NEWFO')";
@@ -529,7 +536,7 @@ namespace billplusfinance
                         lcSqlstring = lcSqlstring + Environment.NewLine + "and cln.cln_print_name between '" + tcStartclientname + "' ";
                         lcSqlstring = lcSqlstring + Environment.NewLine + "and '" + tcEndclientname + "' ";
                     }
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "order by branchname, clientname ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + ") order by branchname, clientname ";
                 }
                 else
                 {
@@ -540,7 +547,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "subbrokername, firmaddress4, firmaddress1, firmaddress2, firmaddress3, firmcitystatecountry, firmpinmobrmailfaxetc, firmename, firmrefno, drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "user_id, user_name, branchcode, trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, pan_gir_no, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchbsecmreg, branchweb, branchtanno,";
@@ -561,7 +568,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firmitem_openposition_saudavgrate.user_name,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchcode, firmitem_openposition_saudavgrate.trade_date,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "scripname_hex, firmpan, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
@@ -570,12 +577,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "statemen_name, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "statcode, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate (cln_branchbrkg, cln_subbrkg, cln_famiglybrkg, cln_subfamilybrkg, cln_dealer, cln_team_dealer, cln_ref,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "refshortname, ";
-
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "statemen_name, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "statcode, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "gstno) AS ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate firmitem_openposition_saudavgrate ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where firm_number = '" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = '" + loLdcommon.gcFinancialyear + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and lock_number = '" + loLdcommon.gcFirmnumber + "' ";
@@ -587,7 +589,7 @@ namespace billplusfinance
                         lcSqlstring = lcSqlstring + Environment.NewLine + "and scripname between '" + tcStartclientname + "' ";
                         lcSqlstring = lcSqlstring + Environment.NewLine + "and '" + tcEndclientname + "' ";
                     }
-                    lcSqlstring = lcSqlstring + lcclientcodefilter + lcSubkalcwhere;
+                    lcSqlstring = lcSqlstring + lcclientcodefilter + lcSubkalcwhere + lcIntroducerkalcwhere;
 
                     lcSqlstring = lcSqlstring + Environment.NewLine + "union all ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "select firm_Sauda.scripname_hex as clientcode, firm_sauda.scripname_rs as clientname, firm_sauda.sharename as shortname,";
@@ -601,12 +603,12 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_partysubsebranchname as subbrkarea,cln_join_add1 as refadd1,cln_join_add2 as refadd2,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_join_add3 as refadd3,cln_partycode as subbrokername,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_add1 as firmaddress4,cln_add2 as firmaddress1,cln_add3 as firmaddress2,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln_add4 as firmaddress3,cln_city as firmcitystatecountry,cln_pin+'/ '+cln_phone1+'/ '+cln_fax as firmpinmobrmailfaxetc,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln_add4 as firmaddress3,cln_city as firmcitystatecountry,cln_pin||'/ '||cln_phone1||'/ '||cln_fax as firmpinmobrmailfaxetc,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_name as firmename,cln_father_name as firmrefno,'' as drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_id, '' as user_name, '' as branchcode, '' as trade_date,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_name as branchname,firm_fds_office_add1 as branchadd1,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_office_add2 as branchadd2, firm_fds_office_add3 as branchadd3,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd1, clientadd2, clientadd3, clientadd4, clientpin, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd1, clientadd2, clientadd3, clientadd4, clientpin, 0 as ACTIVEORSQUAREOFFFLAG, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdsadd1,firm_fdsadd2,firm_fdsadd3,firm_fdsadd4,firm_fdscity,firm_fdsstate,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdscountry,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln_name as cperson,firm_fds_office_pin as branchpin,";
@@ -665,7 +667,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and firm_holding_holding_flag = 1 ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_settlement_date >= '" + tdCashpayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_settlement_date <= '" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "' ";
-                    lcSqlstring = lcSqlstring + lcswhere + lcSubfamilykalcwhere;
+                    lcSqlstring = lcSqlstring + lcswhere + lcSubfamilykalcwhere + lcIntroducerkalcwhere;
                     if (!string.IsNullOrEmpty(tcStartclientname))
                     {
                         if (!string.IsNullOrEmpty(tcEndclientname))
@@ -678,7 +680,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_partyname_rs, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_scripcd_rs ,Firm_Holding_Scripname ,firm_holding_scripcd, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_purchase_qty_rs,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_sales_qty_rs) as b,clntmaster as cln ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "firm_holding_sales_qty_rs) b,clntmaster cln ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where cln.cln_inactive_from = '01-jan-1900' and cln.cln_short_name = b.clientcode ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + lcExchangecodefilter.Replace("exchange_segment", "cln.exchange_segment");
 
@@ -697,7 +699,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as branchcode, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, pan_gir_no, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchbsecmreg, branchweb, branchtanno,";
@@ -711,7 +713,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where firm_number = '" + loLdcommon.gcFirmnumber + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = '" + loLdcommon.gcFinancialyear + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and lock_number='" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lcFwhere + lcFamilykalcwhere;
+                    lcSqlstring = lcSqlstring + lcFwhere + lcFamilykalcwhere + lcIntroducerkalcwhere;
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and startfodate >= '" + tdFoPayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and endfodate <= '" + tdFopayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + lcExchangecodefilter.Replace("exchange_segment", "openposition_saudavgrate.exchange_segment");
@@ -739,7 +741,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as branchcode, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchname, branchadd1, branchadd2, branchadd3, clientadd1, ";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, clientmobile, clientfax, clientemail, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "clientadd2, clientadd3, clientadd4, clientpin, ACTIVEORSQUAREOFFFLAG, clientmobile, clientfax, clientemail, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partyaddress5, partyaddress4, partyaddress3, partyaddress2, partyaddress1, partycity, partystate, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "partycountry, cperson, branchpin, branchphone, branchfax, clientstcn, clientffnr, branchstcn, pan_gir_no, branchffer, branchmcxreg, branchcdslreg, branchnsereg, branchbseecmreg, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "branchbsecmreg, branchweb, branchtanno,";
@@ -749,7 +751,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate b, clntmaster a ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where b.firm_number = '" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lxlientcodefilter + lxlientcodefilter;
+                    lcSqlstring = lcSqlstring + lxlientcodefilter + lcDealerkalcwhere + lcIntroducerkalcwhere.Replace("cln.", "a.");
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and startfodate >= '" + tdFoPayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and endfodate <= '" + tdFopayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and a.cln_client_code = b.cln_client_code ";
@@ -772,7 +774,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "0 as resellyrate, 0 as sellyrate, 0 as resellysharebookingprice, 0 as sellyresellysharebookingprice, cln.cln_partysubsebranchname as subbrkarea,cln.cln_join_add1 as refadd1,cln.cln_join_add2 as refadd2,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_join_add3 as refadd3,cln.cln_partycode as subbrokername,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as firmaddress4,cln.cln_add2 as firmaddress1,cln.cln_add3 as firmaddress2,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin+'/ '+cln.cln_phone1+'/ '+cln.cln_fax as firmpinmobrmailfaxetc,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin||'/ '||cln.cln_phone1||'/ '||cln.cln_fax as firmpinmobrmailfaxetc,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as firmename,cln_father_name as firmrefno,'' as drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_id, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_name, ";
@@ -780,7 +782,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_name as branchname,firm_fds_office_add1 as branchadd1,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_office_add2 as branchadd2, firm_fds_office_add3 as branchadd3,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, 0 as ACTIVEORSQUAREOFFFLAG, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdsadd1,firm_fdsadd2,firm_fdsadd3,firm_fdsadd4,firm_fdscity,firm_fdsstate,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdscountry,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as cperson,firm_fds_office_pin as branchpin,";
@@ -801,9 +803,9 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_date < '" + tdCashpayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = " + loLdcommon.gnFinancialyear.ToString() + " ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and ledg_exch_cd in ('INDEX','NEWFO')";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "group by firm_ledg_partycode,firm_ledg_partyname) as firmcash,clntmaster as cln ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "group by firm_ledg_partycode,firm_ledg_partyname) firmcash,clntmaster cln ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where cln.cln_inactive_from = '01-jan-1900' and cln.cln_short_name = firmcash.firm_ledg_partycode and cln_tds_exempt_id<> 4 ";
-                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere;
+                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere + lcIntroducerkalcwhere;
                     if (!string.IsNullOrEmpty(tcStartclientname))
                     {
                         if (!string.IsNullOrEmpty(tcEndclientname))
@@ -825,7 +827,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "0 as resellyrate, 0 as sellyrate, 0 as resellysharebookingprice, 0 as sellyresellysharebookingprice, cln.cln_partysubsebranchname as subbrkarea,cln.cln_join_add1 as refadd1,cln.cln_join_add2 as refadd2,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_join_add3 as refadd3,cln.cln_partycode as subbrokername,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as firmaddress4,cln.cln_add2 as firmaddress1,cln.cln_add3 as firmaddress2,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin+'/ '+cln.cln_phone1+'/ '+cln.cln_fax as firmpinmobrmailfaxetc,";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add4 as firmaddress3,cln.cln_city as firmcitystatecountry,cln.cln_pin||'/ '||cln.cln_phone1||'/ '||cln.cln_fax as firmpinmobrmailfaxetc,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as firmename,cln_father_name as firmrefno,'' as drcrflag,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_id, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as user_name, ";
@@ -833,7 +835,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "'' as trade_date, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_name as branchname,firm_fds_office_add1 as branchadd1,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fds_office_add2 as branchadd2, firm_fds_office_add3 as branchadd3,";
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, ";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_add1 as clientadd1, cln.cln_add2 as clientadd2, cln.cln_add3 as clientadd3, cln.cln_add4 as clientadd4, cln.cln_pin as clientpin, 0 as ACTIVEORSQUAREOFFFLAG, ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdsadd1,firm_fdsadd2,firm_fdsadd3,firm_fdsadd4,firm_fdscity,firm_fdsstate,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "firm_fdscountry,";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "cln.cln_name as cperson,firm_fds_office_pin as branchpin,";
@@ -849,7 +851,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.ledger ledg, clntmaster cln ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where firm_number='" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere;
+                    lcSqlstring = lcSqlstring + lcclientcodewhere + lcTeamdealerkalcwhere + lcIntroducerkalcwhere;
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_date >= '" + tdCashpayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and trade_date <= '" + tdCashpayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and start_fin_year = " + loLdcommon.gnFinancialyear.ToString() + " ";
@@ -864,10 +866,11 @@ namespace billplusfinance
                             lcSqlstring = lcSqlstring + Environment.NewLine + "and '" + tcEndclientname + "' ";
                         }
                     }
-                    lcSqlstring = lcSqlstring + Environment.NewLine + "order by branchname, clientname";
+                    lcSqlstring = lcSqlstring + Environment.NewLine + ") order by branchname, clientname";
                 }
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSqlstring, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(dt);
+                dt.Columns.Add("clientaddress", typeof(string));
                 int lcI = 0;
                 for (lcI = 0; lcI <= dt.Rows.Count - 1; lcI++)
                 {

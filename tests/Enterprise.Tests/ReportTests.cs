@@ -20,7 +20,7 @@ namespace Enterprise.Tests
             "<Tmemberln><memberid>M2</memberid></Tmemberln>" +
             "<NETPOSITION><PARTY_CODE>C1</PARTY_CODE></NETPOSITION>" +
             "<openposition_saudavgrate><clientcode>C1</clientcode><clientname>Asha</clientname><clientadd2>Park St</clientadd2>" +
-            "<clientadd3>Pune</clientadd3><clientmobile>98</clientmobile><clientaddress /><ACTIVEORSQUAREOFFFLAG>0</ACTIVEORSQUAREOFFFLAG></openposition_saudavgrate>" +
+            "<clientadd3>Pune</clientadd3><clientmobile>98</clientmobile><ACTIVEORSQUAREOFFFLAG>0</ACTIVEORSQUAREOFFFLAG></openposition_saudavgrate>" +
             "</reports>";
 
         private readonly LdAddon.ldclasslibrary moLdAddon = new LdAddon.ldclasslibrary();
