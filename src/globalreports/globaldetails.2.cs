@@ -56,7 +56,7 @@ namespace globalreports
                             cnt = 0;
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                sqlcmd = "( a.branchobr IN (";
+                                sqlcmd = " AND ( a.branchobr IN (";
 
                                 //Loop Array
                                 cnt = 0;
@@ -71,17 +71,21 @@ namespace globalreports
                                         }
                                         else
                                         {
-                                            sqlcmd = sqlcmd + "'ZZZ')";
+                                            sqlcmd = sqlcmd + ",'ZZZ'))";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        sqlcmd = sqlcmd + "))";
                                     }
                                 }
                             }
                             else
                             {
-                                sqlcmd = "( a.branchobr IN ";
+                                sqlcmd = " AND ( a.branchobr IN ";
                                 sqlcmd = sqlcmd + "( SELECT DISTINCT b.branch FROM Tfirmmbr b WHERE b.subbranch='ZZZZZZZZZZZ' and b.firm='" + sqlQuote(loLdcommon.gcFirmnumber) + "' and b.loginid='" + sqlQuote(loLdcommon.gcUserid) + "'";
-                                sqlcmd = sqlcmd + " ) ";
+                                sqlcmd = sqlcmd + " ) ) ";
                             }
 
 
@@ -89,7 +93,7 @@ namespace globalreports
                             {
 
                                 cnt = 0;
-                                sqlcmd_angle = sqlcmd_angle + "( a.branchobr IN (";
+                                sqlcmd_angle = sqlcmd_angle + " AND ( 1=2 ";
 
                                 //Loop Array
                                 cnt = 0;
@@ -97,47 +101,51 @@ namespace globalreports
                                 {
                                     if (loLdcommon.gnFamilyfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.familyobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.familyobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else if (loLdcommon.gnSubFamilyfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.subfamilyobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.subfamilyobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else if (loLdcommon.gnDealerfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.dealerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.dealerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else if (loLdcommon.gnCurDealerfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.curdealerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.curdealerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else if (loLdcommon.gnCrossdealerfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.dealerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'" + " AND a.curdealerobr<>" + "'" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.dealerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'" + " AND a.curdealerobr<>" + "'" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else if (loLdcommon.gnTeamleaderfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.teamleaderobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.teamleaderobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else if (loLdcommon.gnIntroducerfilter == 1)
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.introducerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.introducerobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     else
                                     {
-                                        sqlcmd_angle = sqlcmd_angle + "AND a.personalobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
+                                        sqlcmd_angle = sqlcmd_angle + "OR a.personalobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
                                     if (cnt + 1 <= (loLdcommon.gaSubbranchcode.Length - 1))
                                     {
                                         if (loLdcommon.gaSubbranchcode[cnt + 1].Trim() != string.Empty)
                                         {
-                                            sqlcmd_angle = sqlcmd_angle + ",";
+                                            sqlcmd_angle = sqlcmd_angle + " ";
                                         }
                                         else
                                         {
-                                            sqlcmd_angle = sqlcmd_angle + "'ZZZ')";
+                                            sqlcmd_angle = sqlcmd_angle + ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        sqlcmd_angle = sqlcmd_angle + ")";
                                     }
                                 }
 
@@ -146,7 +154,7 @@ namespace globalreports
                         }
                         else
                         {
-                            sqlcmd = "(a.branchobr= '" + sqlQuote(loLdcommon.gcBranchcode) + "'";
+                            sqlcmd = " AND (a.branchobr= '" + sqlQuote(loLdcommon.gcBranchcode) + "')";
                         }
                         #endregion
 
@@ -179,7 +187,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ",(case when NVL(c.lmlmpolicy,a.udf4_general) = '1' then 'Yes' " + " when NVL(c.lmlmpolicy,a.udf4_general) = '0' then 'No' end) as MemberHavePolicy";
                         lcsqlcmd = lcsqlcmd + ",( case when a.auto_group_member=1 then 'Yes' " + " when a.auto_group_member=0 then 'No' end) as AutoGroupMember";
                         lcsqlcmd = lcsqlcmd + ",a.branchobr";
-                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode+'2'+ltrim(str(0000000000+a.bankidnumber)) as savingno";
+                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode||'2'||ltrim(to_char(0000000000+a.bankidnumber)) as savingno";
                         lcsqlcmd = lcsqlcmd + ",a.accountno";
                         lcsqlcmd = lcsqlcmd + ",a.firm";
                         lcsqlcmd = lcsqlcmd + ",a.branch";
@@ -211,7 +219,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ",(case when NVL(c.lmlmpolicy,a.udf4_general) = '1' then 'Yes' " + " when NVL(c.lmlmpolicy,a.udf4_general) = '0' then 'No' end) as MemberHavePolicy";
                         lcsqlcmd = lcsqlcmd + ",( case when a.auto_group_member=1 then 'Yes' " + " when a.auto_group_member=0 then 'No' end) as AutoGroupMember";
                         lcsqlcmd = lcsqlcmd + ",a.branchobr";
-                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode+'2'+ltrim(str(0000000000+a.bankidnumber)) as savingno";
+                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode||'2'||ltrim(to_char(0000000000+a.bankidnumber)) as savingno";
                         lcsqlcmd = lcsqlcmd + ",a.accountno";
                         lcsqlcmd = lcsqlcmd + ",a.firm";
                         lcsqlcmd = lcsqlcmd + ",a.branch";
@@ -233,7 +241,7 @@ namespace globalreports
                             lcsqlcmd = lcsqlcmd + " and a.branchobr=u.branchobr";
                             lcsqlcmd = lcsqlcmd + " and u.loginid='" + sqlQuote(loLdcommon.gcUserid) + "'";
                         }
-                        lcsqlcmd = lcsqlcmd + " WHERE a.automtc=1 " + lcMlmpolicyfilter + " ";
+                        lcsqlcmd = lcsqlcmd + " WHERE a.automtc=1 " + lcMlmpolicyfilter + " AND c.businesstype IS NULL ";
                         lcsqlcmd = lcsqlcmd + tcMainstring + tcSubstring + sqlcmd + sqlcmd_angle;
                         lcsqlcmd = lcsqlcmd + " ORDER BY ";
                         lcsqlcmd = lcsqlcmd + "1 ASC";
@@ -254,7 +262,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ",(case when NVL(c.lmlmpolicy,a.udf4_general) = '1' then 'Yes' " + " when NVL(c.lmlmpolicy,a.udf4_general) = '0' then 'No' end) as MemberHavePolicy";
                         lcsqlcmd = lcsqlcmd + ",( case when a.auto_group_member=1 then 'Yes' " + " when a.auto_group_member=0 then 'No' end) as AutoGroupMember";
                         lcsqlcmd = lcsqlcmd + ",a.branchobr";
-                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode+'2'+ltrim(str(0000000000+a.bankidnumber)) as savingno";
+                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode||'2'||ltrim(to_char(0000000000+a.bankidnumber)) as savingno";
                         lcsqlcmd = lcsqlcmd + ",a.accountno";
                         lcsqlcmd = lcsqlcmd + ",a.firm";
                         lcsqlcmd = lcsqlcmd + ",a.branch";
@@ -265,25 +273,25 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ",c.sumarrear";
                         lcsqlcmd = lcsqlcmd + ",a.managerlevel";
 
-                        if (tnAngleselection == (18))//Block Manager List
+                        if (Math.Abs(tnAngleselection) == (18))//Block Manager List
                         {
                             lcsqlcmd = lcsqlcmd + ",c.managerid,c.managername";
                             lcsqlcmd = lcsqlcmd + ",c.lostatus as mgr_status,c.isdirector as d_isdirector";
                             lcsqlcmd = lcsqlcmd + ",c.managerlevelname";
                         }
-                        else if (tnAngleselection == (22))//Personal Sales Order Statistics Report
+                        else if (Math.Abs(tnAngleselection) == (22))//Personal Sales Order Statistics Report
                         {
                             lcsqlcmd = lcsqlcmd + ",c.managerid,c.managername";
                             lcsqlcmd = lcsqlcmd + ",c.trainerid as d_trainerid,c.incometrainertype as d_incometrainertype";
                             lcsqlcmd = lcsqlcmd + ",c.managerlevelname";
                         }
-                        else if (tnAngleselection == (28))//Agent List
+                        else if (Math.Abs(tnAngleselection) == (28))//Agent List
                         {
                             lcsqlcmd = lcsqlcmd + ",c.managerid,c.managername";
                             lcsqlcmd = lcsqlcmd + ",c.isdirector as d_isdirector";
                             lcsqlcmd = lcsqlcmd + ",c.managerlevelname";
                         }
-                        else if (tnAngleselection == (20))//Ins Mgr List
+                        else if (Math.Abs(tnAngleselection) == (20))//Ins Mgr List
                         {
                             lcsqlcmd = lcsqlcmd + ",c.managerid,c.managername";
                             lcsqlcmd = lcsqlcmd + ",c.managerlevelname";
@@ -320,11 +328,11 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ",e.countyname";
                         lcsqlcmd = lcsqlcmd + ",i.tobrname as d_branchdesc";
 
-                        if (tnAngleselection == (38))//Life Agent List
+                        if (Math.Abs(tnAngleselection) == (38))//Life Agent List
                         {
                             lcsqlcmd = lcsqlcmd + ",c.lostatus as mgr_status,c.isdirector as d_isdirector";
                         }
-                        else if (tnAngleselection == (42))//Ins Mgr List
+                        else if (Math.Abs(tnAngleselection) == (42))//Ins Mgr List
                         {
                             lcsqlcmd = lcsqlcmd + ",c.trainerid as d_trainerid,c.incometrainertype as d_incometrainertype";
                         }
@@ -350,7 +358,7 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + ",(case when NVL(c.lmlmpolicy,a.udf4_general) = '1' then 'Yes' " + " when NVL(c.lmlmpolicy,a.udf4_general) = '0' then 'No' end) as MemberHavePolicy";
                         lcsqlcmd = lcsqlcmd + ",( case when a.auto_group_member=1 then 'Yes' " + " when a.auto_group_member=0 then 'No' end) as AutoGroupMember";
                         lcsqlcmd = lcsqlcmd + ",a.branchobr";
-                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode+'2'+ltrim(str(0000000000+a.bankidnumber)) as savingno";
+                        lcsqlcmd = lcsqlcmd + ",a.banklocalcode||'2'||ltrim(to_char(0000000000+a.bankidnumber)) as savingno";
                         lcsqlcmd = lcsqlcmd + ",a.accountno";
                         lcsqlcmd = lcsqlcmd + ",a.firm";
                         lcsqlcmd = lcsqlcmd + ",a.branch";
@@ -379,11 +387,11 @@ namespace globalreports
                         lcsqlcmd = lcsqlcmd + " and a.branchobr=i.dmobrstandardcode and a.firm=i.firm";
                         lcsqlcmd = lcsqlcmd + " and a.firm=d.firm and a.branch=d.branch and a.mgrobr=d.mgrobr";
                         lcsqlcmd = lcsqlcmd + " and a.managerlevel=d.managerlevel and a.automtc=1";
-                        if (tnAngleselection == 19)//Life Level List
+                        if (Math.Abs(tnAngleselection) == 19)//Life Level List
                         {
                             lcsqlcmd = lcsqlcmd + " and d.lmdt=1";
                         }
-                        else if (tnAngleselection == 23)//Ins Level List
+                        else if (Math.Abs(tnAngleselection) == 23)//Ins Level List
                         {
                             lcsqlcmd = lcsqlcmd + " and d.lbdt=1 ";
                         }
