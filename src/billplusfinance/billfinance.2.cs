@@ -67,27 +67,14 @@ namespace billplusfinance
                                     lcSubfamilykalcwhere = lcSubfamilykalcwhere + "substr(cln.cln_brkggrp_3,1,10) = '" + loLdcommon.gaSubbranchho[i] + "' ";
                                     lcTeamdealerkalcwhere = lcTeamdealerkalcwhere + "substr(cln_teamleaderid,1,10) = '" + loLdcommon.gaSubbranchho[i] + "' ";
                                     lcDealerkalcwhere = lcDealerkalcwhere + "substr(cln_dealerid,1,10) = '" + loLdcommon.gaSubbranchho[i] + "' ";
-                                    if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1)
+                                    if (i + 1 <= loLdcommon.gaSubbranchho.Length - 1 && loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchho[i + 1].Trim() != string.Empty)
-                                        {
-                                            lcBranchalcwhere = lcBranchalcwhere + " or ";
-                                            lcSubkalcwhere = lcSubkalcwhere + " or ";
-                                            lcFamilykalcwhere = lcFamilykalcwhere + " or ";
-                                            lcSubfamilykalcwhere = lcSubfamilykalcwhere + " or ";
-                                            lcTeamdealerkalcwhere = lcTeamdealerkalcwhere + " or ";
-                                            lcDealerkalcwhere = lcDealerkalcwhere + " or ";
-                                        }
-                                        else
-                                        {
-                                            lcBranchalcwhere = lcBranchalcwhere + ")";
-                                            lcSubkalcwhere = lcSubkalcwhere + ")";
-                                            lcFamilykalcwhere = lcFamilykalcwhere + ")";
-                                            lcSubfamilykalcwhere = lcSubfamilykalcwhere + ")";
-                                            lcTeamdealerkalcwhere = lcTeamdealerkalcwhere + ")";
-                                            lcDealerkalcwhere = lcDealerkalcwhere + ")";
-                                            break;
-                                        }
+                                        lcBranchalcwhere = lcBranchalcwhere + " or ";
+                                        lcSubkalcwhere = lcSubkalcwhere + " or ";
+                                        lcFamilykalcwhere = lcFamilykalcwhere + " or ";
+                                        lcSubfamilykalcwhere = lcSubfamilykalcwhere + " or ";
+                                        lcTeamdealerkalcwhere = lcTeamdealerkalcwhere + " or ";
+                                        lcDealerkalcwhere = lcDealerkalcwhere + " or ";
                                     }
                                     else
                                     {
@@ -97,6 +84,7 @@ namespace billplusfinance
                                         lcSubfamilykalcwhere = lcSubfamilykalcwhere + ")";
                                         lcTeamdealerkalcwhere = lcTeamdealerkalcwhere + ")";
                                         lcDealerkalcwhere = lcDealerkalcwhere + ")";
+                                        break;
                                     }
                                 }
                             }
@@ -143,21 +131,14 @@ namespace billplusfinance
                                         lcIntroducerkalcwhere = lcIntroducerkalcwhere + "substr(cln_introducerid,1,10) = '" + loLdcommon.gaSubbranchcode[i] + "' ";
                                     else
                                         lcIntroducerkalcwhere = lcIntroducerkalcwhere + "substr(cln.cln_relationshipid,1,10) = '" + loLdcommon.gaSubbranchcode[i] + "' ";
-                                    if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
+                                    if (i + 1 <= loLdcommon.gaSubbranchcode.Length - 1 && loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[i + 1].Trim() != string.Empty)
-                                        {
-                                            lcIntroducerkalcwhere = lcIntroducerkalcwhere + " or ";
-                                        }
-                                        else
-                                        {
-                                            lcIntroducerkalcwhere = lcIntroducerkalcwhere + ")";
-                                            break;
-                                        }
+                                        lcIntroducerkalcwhere = lcIntroducerkalcwhere + " or ";
                                     }
                                     else
                                     {
                                         lcIntroducerkalcwhere = lcIntroducerkalcwhere + ")";
+                                        break;
                                     }
                                 }
                             }

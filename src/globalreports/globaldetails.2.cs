@@ -131,21 +131,14 @@ namespace globalreports
                                     {
                                         sqlcmd_angle = sqlcmd_angle + "OR a.personalobr='" + sqlQuote(loLdcommon.gaSubbranchcode[cnt]) + "'";
                                     }
-                                    if (cnt + 1 <= (loLdcommon.gaSubbranchcode.Length - 1))
+                                    if (cnt + 1 <= (loLdcommon.gaSubbranchcode.Length - 1) && loLdcommon.gaSubbranchcode[cnt + 1].Trim() != string.Empty)
                                     {
-                                        if (loLdcommon.gaSubbranchcode[cnt + 1].Trim() != string.Empty)
-                                        {
-                                            sqlcmd_angle = sqlcmd_angle + " ";
-                                        }
-                                        else
-                                        {
-                                            sqlcmd_angle = sqlcmd_angle + ")";
-                                            break;
-                                        }
+                                        sqlcmd_angle = sqlcmd_angle + " ";
                                     }
                                     else
                                     {
                                         sqlcmd_angle = sqlcmd_angle + ")";
+                                        break;
                                     }
                                 }
 

@@ -71,24 +71,16 @@ namespace portfolioposition
                             {
                                 lcBranchcode = lcBranchcode + " A.BRANCH_CD ='" + loLdcommon.gaSubbranchho[lnLoop] + "'";
                                 lcBranchcode1 = lcBranchcode1 + " B.BRANCH_CD ='" + loLdcommon.gaSubbranchho[lnLoop] + "'";
-                                if ((lnLoop + 1) <= loLdcommon.gaSubbranchho.Length - 1)
+                                if ((lnLoop + 1) <= loLdcommon.gaSubbranchho.Length - 1 && loLdcommon.gaSubbranchho[lnLoop + 1].Trim() != string.Empty)
                                 {
-                                    if (loLdcommon.gaSubbranchho[lnLoop + 1].Trim() != string.Empty)
-                                    {
-                                        lcBranchcode = lcBranchcode + " OR ";
-                                        lcBranchcode1 = lcBranchcode1 + " OR ";
-                                    }
-                                    else
-                                    {
-                                        lcBranchcode = lcBranchcode + " ) ";
-                                        lcBranchcode1 = lcBranchcode1 + " ) ";
-                                        break;
-                                    }
+                                    lcBranchcode = lcBranchcode + " OR ";
+                                    lcBranchcode1 = lcBranchcode1 + " OR ";
                                 }
                                 else
                                 {
                                     lcBranchcode = lcBranchcode + " ) ";
                                     lcBranchcode1 = lcBranchcode1 + " ) ";
+                                    break;
                                 }
 
                             }
@@ -142,21 +134,14 @@ namespace portfolioposition
                                     lcFolderfilter = lcFolderfilter + "BRANCH_CD3 ='" + loLdcommon.gaSubbranchcode[lnLoop] + "'";
 
                                 }
-                                if ((lnLoop + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
+                                if ((lnLoop + 1) <= loLdcommon.gaSubbranchcode.Length - 1 && loLdcommon.gaSubbranchcode[lnLoop + 1].Trim() != string.Empty)
                                 {
-                                    if (loLdcommon.gaSubbranchcode[lnLoop + 1].Trim() != string.Empty)
-                                    {
-                                        lcFolderfilter = lcFolderfilter + " OR ";
-                                    }
-                                    else
-                                    {
-                                        lcFolderfilter = lcFolderfilter + " ) ";
-                                        break;
-                                    }
+                                    lcFolderfilter = lcFolderfilter + " OR ";
                                 }
                                 else
                                 {
                                     lcFolderfilter = lcFolderfilter + " ) ";
+                                    break;
                                 }
                             }
                         }
