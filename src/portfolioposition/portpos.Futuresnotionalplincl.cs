@@ -15,7 +15,7 @@ namespace portfolioposition
         public DataTable Futuresnotionalplincl(int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, int tnStartsettlement, int tnEndSettlement, DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, int tnAngleselection, int tnDatasessionid, string tcBackend, string tcMainstring, string tcSubstring, int tnIgnoreexchange, string tchavingfilter, string tcTransactiontype, Boolean tlIgnorebroughtforward, string tcClientfilter, int tnIgnoreExtra, int tnMarkethistory, DateTime tdMarketdate, string tcFirmfilter, Ldcommon.ldclasslibrary loLdcommon, string tcProductfilter, string tcScripfilter, LdAddon.ldclasslibrary loLdAddon, int tnExcludeOptionsbf)
         {
             string lcSqlStatement = String.Empty;
-            string lcTablealias, lcTablealias1, lcBranchcode, lcBranchcode1, lcBranchcode2, lcBranchcode3, lcBranchcode4, lcBranchcode5, lcSettlementstring, lcSettlementstring1, lcEndsettlementfilter, lcEndsettlementfilter1, lcFirmfilter, lcFirmfilter1, lcDatefilter, lcDatefilter1, lcFolderfilter, lcHavingfilter, lcIgnorebroughtfilter;
+            string lcTablealias, lcTablealias1, lcBranchcode, lcBranchcode1, lcExchangefilter, lcExchangefilter1, lcBooktypefilter, lcBooktypefilter1, lcSettlementstring, lcSettlementstring1, lcEndsettlementfilter, lcEndsettlementfilter1, lcFirmfilter, lcFirmfilter1, lcDatefilter, lcDatefilter1, lcFolderfilter, lcHavingfilter, lcIgnorebroughtfilter;
             DataTable loDatatable;
 
             try
@@ -40,10 +40,10 @@ namespace portfolioposition
                 lcTablealias1 = null;
                 lcBranchcode = null;
                 lcBranchcode1 = null;
-                lcBranchcode2 = null;
-                lcBranchcode3 = null;
-                lcBranchcode4 = null;
-                lcBranchcode5 = null;
+                lcExchangefilter = null;
+                lcExchangefilter1 = null;
+                lcBooktypefilter = null;
+                lcBooktypefilter1 = null;
                 lcSettlementstring = null;
                 lcSettlementstring1 = null;
                 lcEndsettlementfilter = null;
@@ -164,10 +164,10 @@ namespace portfolioposition
                 List<OracleParameter> loParameters = new List<OracleParameter>();
                 lcTablealias = "A.";
                 lcTablealias1 = "B.";
-                lcBranchcode2 = tnEntireexchange == 0 ? Bindlist(lcTablealias + "EXCHANGE_CD", tcExchangecode, loParameters) : "";
-                lcBranchcode3 = tnEntireexchange == 0 ? Bindlist(lcTablealias1 + "EXCHANGE_CD", tcExchangecode, loParameters) : "";
-                lcBranchcode4 = tnEntireexchange == 0 && tnEntirebooktype == 0 ? Bindlist(lcTablealias + "book_type", tcBooktypecode, loParameters) : "";
-                lcBranchcode5 = tnEntireexchange == 0 && tnEntirebooktype == 0 ? Bindlist(lcTablealias1 + "book_type", tcBooktypecode, loParameters) : "";
+                lcExchangefilter = tnEntireexchange == 0 ? Bindlist(lcTablealias + "EXCHANGE_CD", tcExchangecode, loParameters) : "";
+                lcExchangefilter1 = tnEntireexchange == 0 ? Bindlist(lcTablealias1 + "EXCHANGE_CD", tcExchangecode, loParameters) : "";
+                lcBooktypefilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? Bindlist(lcTablealias + "book_type", tcBooktypecode, loParameters) : "";
+                lcBooktypefilter1 = tnEntireexchange == 0 && tnEntirebooktype == 0 ? Bindlist(lcTablealias1 + "book_type", tcBooktypecode, loParameters) : "";
                 lcSettlementstring = "";
                 lcSettlementstring1 = "";
                 if (tnEntireexchange == 0)
@@ -212,7 +212,7 @@ namespace portfolioposition
                 lcSqlStatement += " LEFT OUTER JOIN EVRANOR_BACKOFFICE.CLIENT_MASTER B1 ON (A.CL_CODE = B1.CL_CODE)" + Environment.NewLine;
                 lcSqlStatement += " WHERE A.EXCHANGE IN ('NFO','BFO') AND INSTRUMENT LIKE 'FUT%'" + Environment.NewLine;
                 lcSqlStatement = lcSqlStatement + lcEndsettlementfilter + lcIgnorebroughtfilter + lcHavingfilter;
-                lcSqlStatement = lcSqlStatement + lcBranchcode2 + lcBranchcode4 + lcSettlementstring + lcFirmfilter + lcBranchcode + lcFolderfilter;
+                lcSqlStatement = lcSqlStatement + lcExchangefilter + lcBooktypefilter + lcSettlementstring + lcFirmfilter + lcBranchcode + lcFolderfilter;
                 lcSqlStatement = lcSqlStatement + tcMainstring + tcSubstring + lcDatefilter + lcFoldercode;
                 if (tnIgnorefirmnumber == 0)
                     lcSqlStatement += "  AND A.CL_CODE = '" + loLdcommon.gcFirmnumber + "'" + Environment.NewLine;
@@ -239,8 +239,8 @@ namespace portfolioposition
                 lcSqlStatement += " 0 AS STMARGIN,0 AS GROSS_UTILISED,0 AS CALLPUTCALC,0 AS S_BACOST,0 AS OLD_BEXBALANCE,0 AS NEW_BEXBALANCE,0 AS S_ADMINCD,'' AS S_PARTYCD" + Environment.NewLine;
                 lcSqlStatement += " FROM PS1 A " + Environment.NewLine;
                 lcSqlStatement += " LEFT OUTER JOIN portpos_from_borsa B ON A.SERIES = B.SERIES" + Environment.NewLine;
-                lcSqlStatement = lcSqlStatement + lcBranchcode3;
-                lcSqlStatement = lcSqlStatement + lcBranchcode5 + lcSettlementstring1 + lcFirmfilter1 + lcBranchcode1 + lcEndsettlementfilter1;
+                lcSqlStatement = lcSqlStatement + lcExchangefilter1;
+                lcSqlStatement = lcSqlStatement + lcBooktypefilter1 + lcSettlementstring1 + lcFirmfilter1 + lcBranchcode1 + lcEndsettlementfilter1;
                 lcSqlStatement = lcSqlStatement + tcMainstring + tcSubstring + lcDatefilter1 + lcFoldercodecl;
                 lcSqlStatement += " )" + Environment.NewLine;
                 OracleDataAdapter loAdapter = new OracleDataAdapter(lcSqlStatement, loLdcommon.gcConn);
@@ -250,7 +250,7 @@ namespace portfolioposition
                 loLdcommon.moDataadapter = loAdapter;
                 loLdcommon.moDataadapter.Fill(loDatatable);
                 loLdcommon.gcErrormessage = "Query Output=" + loDatatable.Rows.Count;
-                if (new StackTrace().GetFrame(1).GetMethod().Name.ToString().ToUpper().Trim() !="CLWISE_BILLGST")
+                if (new StackTrace().GetFrame(1).GetMethod().Name.ToUpper().Trim() !="CLWISE_BILLGST")
                 {
                     if (loLdcommon.gcConn.State == ConnectionState.Open)
                         loLdcommon.gcConn.Close();
@@ -274,12 +274,11 @@ namespace portfolioposition
                 loLdcommon.WriteToErrorLog("NOTIONAL REPORTS", ex.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcSqlStatement);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                     loLdcommon.gcConn.Close();
-                loDatatable = null;
-                return loDatatable;
+                return null;
             }
             finally
             {
-                if (new StackTrace().GetFrame(1).GetMethod().Name.ToString().ToUpper().Trim() != "CLWISE_BILLGST")
+                if (new StackTrace().GetFrame(1).GetMethod().Name.ToUpper().Trim() != "CLWISE_BILLGST")
                 {
                     if (loLdcommon.moDataadapter != null)
                         loLdcommon.moDataadapter.Dispose();
