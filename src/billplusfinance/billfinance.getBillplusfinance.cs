@@ -12,7 +12,7 @@ namespace billplusfinance
             string lcSqlstring = string.Empty;
             string lcBranchalcwhere, lcSubkalcwhere, lcFamilykalcwhere, lcSubfamilykalcwhere, lcDealerkalcwhere, lcTeamdealerkalcwhere, lcIntroducerkalcwhere;
             DataTable dt;
-            string lcclientcodewhere, lcclientcodefilter, lcswhere, lcFwhere, lxlientcodefilter;
+            string lcclientcodewhere, lcclientcodefilter, lcswhere, lcFwhere, lcClientmasterfilter;
             try
             {
                 if (loLdcommon.gcConn.State != System.Data.ConnectionState.Open)
@@ -162,7 +162,7 @@ namespace billplusfinance
                 lcclientcodefilter = string.Empty;
                 lcswhere = string.Empty;
                 lcFwhere = string.Empty;
-                lxlientcodefilter = string.Empty;
+                lcClientmasterfilter = string.Empty;
                 lcclientcodewhere = string.Empty;
 
                 if (!string.IsNullOrEmpty(tcClientfilter))
@@ -170,7 +170,7 @@ namespace billplusfinance
                     lcclientcodefilter = loLdcommon.Inputstringsplitter(tcClientfilter, 9);
                     lcswhere = loLdcommon.Inputstringsplitter(tcClientfilter, 10);
                     lcFwhere = loLdcommon.Inputstringsplitter(tcClientfilter, 11);
-                    lxlientcodefilter = loLdcommon.Inputstringsplitter(tcClientfilter, 12);
+                    lcClientmasterfilter = loLdcommon.Inputstringsplitter(tcClientfilter, 12);
 
                     lcclientcodewhere = loLdcommon.Inputstringsplitter(tcClientfilter, 24);
                 }
@@ -181,7 +181,7 @@ namespace billplusfinance
                         lcclientcodefilter = lcclientcodefilter + " and (firm_fds_tc || firm_fds_branch_cd|| firm_fds_sub_brk between '" + tcStartclientcode + "' and '" + tcEndclientcode + "') ";
                         lcswhere = lcswhere + " and (a.firm_fbl_tc || a.firm_fbl_branch_cd|| a.firm_fbl_sub_brk between '" + tcStartclientcode + "' and '" + tcEndclientcode + "') ";
                         lcFwhere = lcFwhere + " and (a.firm_ft_tc || a.firm_ft_branch_cd|| a.firm_ft_sub_brk between '" + tcStartclientcode + "' and '" + tcEndclientcode + "') ";
-                        lxlientcodefilter = lxlientcodefilter + " and (a.cln_client_code || '01' || a.cln_subbroker between '" + tcStartclientcode + "' and '" + tcEndclientcode + "') ";
+                        lcClientmasterfilter = lcClientmasterfilter + " and (a.cln_client_code || '01' || a.cln_subbroker between '" + tcStartclientcode + "' and '" + tcEndclientcode + "') ";
                         lcclientcodewhere = lcclientcodewhere + " and (cln_client_code|| '01' || cln_subbroker between '" + tcStartclientcode + "' and '" + tcEndclientcode + "') ";
                     }
                 }
@@ -402,7 +402,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate b, clntmaster a ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where b.firm_number = '" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lxlientcodefilter + lcDealerkalcwhere + lcIntroducerkalcwhere.Replace("cln.", "a.");
+                    lcSqlstring = lcSqlstring + lcClientmasterfilter + lcDealerkalcwhere + lcIntroducerkalcwhere.Replace("cln.", "a.");
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and startfodate >= '" + tdFoPayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and endfodate <= '" + tdFopayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and a.cln_client_code = b.cln_client_code ";
@@ -732,7 +732,7 @@ namespace billplusfinance
                     lcSqlstring = lcSqlstring + Environment.NewLine + "gstno ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "from fsfadbfsctrade.openposition_saudavgrate b, clntmaster a ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "where b.firm_number = '" + loLdcommon.gcFirmnumber + "' ";
-                    lcSqlstring = lcSqlstring + lxlientcodefilter + lcDealerkalcwhere + lcIntroducerkalcwhere.Replace("cln.", "a.");
+                    lcSqlstring = lcSqlstring + lcClientmasterfilter + lcDealerkalcwhere + lcIntroducerkalcwhere.Replace("cln.", "a.");
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and startfodate >= '" + tdFoPayindate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and endfodate <= '" + tdFopayoutdate.ToString("dd-MMM-yyyy") + "' ";
                     lcSqlstring = lcSqlstring + Environment.NewLine + "and a.cln_client_code = b.cln_client_code ";

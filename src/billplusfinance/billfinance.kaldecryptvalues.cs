@@ -99,7 +99,7 @@ namespace billplusfinance
                 int linenum = 0;
                 if (Regex.IsMatch(e.StackTrace, StringTable.GetString(108029)))
                 {
-                    if (Conversion.Val(Regex.Match(e.StackTrace, StringTable.GetString(108029)).Index) > 0)
+                    if (Regex.Match(e.StackTrace, StringTable.GetString(108029)).Index > 0)
                     {
                         // Everything from six characters past the marker to the end of the trace
                         // is read as the line number.
