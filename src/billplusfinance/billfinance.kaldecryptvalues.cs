@@ -28,8 +28,8 @@ namespace billplusfinance
             {
                 //   Locals
                 string newsentence = null;
-                string uppercase = null;
-                string lowercase = null;
+                string sourceTable = null;
+                string targetTable = null;
                 int location = 0;
                 int number = 0;
                 int index = 0;
@@ -39,24 +39,24 @@ namespace billplusfinance
                 string ext = null;
 
                 //   Target character table
-                lowercase = StringTable.GetString(732227);
+                targetTable = StringTable.GetString(732227);
 
                 //   Source character table
-                uppercase = StringTable.GetString(732346);
+                sourceTable = StringTable.GetString(732346);
 
                 //   Position of the first character in the target table
-                location = Strings.InStr(lowercase, sentence.Substring(0, 1), CompareMethod.Binary);
+                location = Strings.InStr(targetTable, sentence.Substring(0, 1), CompareMethod.Binary);
 
                 // Doubling the table lets a 59-character window start anywhere without wrapping.
                 // The doubled table must hold at least location - 1 + 59 characters.
-                lowercase = lowercase + lowercase;
+                targetTable = targetTable + targetTable;
 
                 //   If found, rotate the target table to start at that position
                 if (location > 0)
                 {
                     // InStr is 1-based, hence the minus one. For example, location 3 takes 0-based
                     // characters 2 to 60 of the doubled table.
-                    lowercase = lowercase.Substring(location - 1, 59);
+                    targetTable = targetTable.Substring(location - 1, 59);
                 }
 
                 newsentence = "";
@@ -71,14 +71,14 @@ namespace billplusfinance
                     compare = Strings.UCase(sentence.Substring(index, 1));
                     // Only the uppercased form is looked up, so a character with no match is kept
                     // uppercased.
-                    find_ext = Strings.InStr(uppercase, compare, CompareMethod.Binary);
+                    find_ext = Strings.InStr(sourceTable, compare, CompareMethod.Binary);
 
                     //   If there is no match, keep the character as it is
                     if (find_ext != 0)
                     {
                         // find_ext is a 1-based position in the source table and picks the
                         // character at the same position in the rotated window.
-                        ext = lowercase.Substring(find_ext - 1, 1);
+                        ext = targetTable.Substring(find_ext - 1, 1);
                     }
                     else
                     {
